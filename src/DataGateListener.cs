@@ -1,0 +1,130 @@
+using System;
+using GALRENO.UniformAppServices.LogService;
+using DataGate;
+using LAI = GALRENO.UniformAppServices.LogService.ProcessScopedLog;
+using GALRENO.CentralServices.SC.Authentication;
+
+namespace GALRENO.Connectors.SubmitAPlanConnector
+{
+	/// <summary>
+	/// Summary description for DataGateListener.
+	/// </summary>
+	public class DataGateListener
+	{
+		private DataGate.DGateClass mDataGate;
+		private DataGate.__DGate_DataReadEventHandler mReadDelegate;
+		private GALRENO.CentralServices.SC.Authentication.UniformAuthenticationManager m_uniformAuthManager;
+		private EmailNotificationSettingsType _emailConfig;
+		
+		#region Properties
+		/// <summary>
+		/// Write-only. It must be set before HandleReadEvent, since each processor is built from
+		/// this manager's current credentials.
+		/// </summary>
+		public GALRENO.CentralServices.SC.Authentication.UniformAuthenticationManager AuthenticationManager
+		{
+			set
+			{
+				m_uniformAuthManager = value;
+			}
+		}
+		#endregion
+
+		#region class DataGateSettingsType
+		/// <summary>
+		/// Binding values are copied onto the DataGate object in the constructor; the two shorts
+		/// hold the program's major and minor version.
+		/// </summary>
+		public class DataGateSettingsType
+		{
+			public string CompanyName;
+			public string ProductName;
+			public string ProgramName;
+			public short  ProgramVersionMajor;
+			public short  ProgramVersionMinor;
+		}
+		#endregion
+
+		#region constructor
+		/// <summary>
+		/// Construct DataGate object instance
+		/// </summary>
+		/// <param name="m_config">configuration info</param>
+		/// <param name="m_emailConfig">email config</param>
+		public DataGateListener( DataGateSettingsType m_config, EmailNotificationSettingsType m_emailConfig )
+		{
+			// Any failure while creating or binding DataGate is logged and rethrown as
+			// UniformException, so the SAPCommand constructor fails too.
+			try
+			{
+				_emailConfig = m_emailConfig;
+				mDataGate = new DataGate.DGateClass();
+
+				LAI.Debug("....Setting BindingInfo.");
+				LAI.Debug("......CompanyName " + m_config.CompanyName);
+				LAI.Debug("......ProductName " + m_config.ProductName);
+				LAI.Debug("......ProgramName " + m_config.ProgramName);
+				LAI.Debug("......ProgramVersionMajor " + m_config.ProgramVersionMajor);
+				LAI.Debug("......ProgramVersionMinor " + m_config.ProgramVersionMinor);
+
+				mDataGate.CompanyName		= m_config.CompanyName;
+				mDataGate.ProductName 		= m_config.ProductName;
+				mDataGate.ProgramName 		= m_config.ProgramName;
+				mDataGate.ProgramVersionMajor = m_config.ProgramVersionMajor;
+				mDataGate.ProgramVersionMinor = m_config.ProgramVersionMinor;
+			
+				LAI.Debug("....BindingInfo set.");
+			}
+			catch (Exception ex)
+			{
+				LAI.Error("An error occurred initializing DataGate with BindingInfo", ex);
+				throw new UniformAppServices.UniformException("An error occurred initializing DataGate with BindingInfo", ex);
+			}
+		}
+		#endregion
+
+
+		public void StopListening()
+		{
+			try
+			{
+				LAI.Debug("....Stopping DataGate Listener.");
+				// Detaching the read handler stops further DataGate events reaching this listener.
+				mDataGate.DataRead -= mReadDelegate;
+				LAI.Debug("....DataGate Listener was stopped.");
+			}
+			catch (Exception ex)
+			{
+				throw new UniformAppServices.UniformException("An error occurred whilst trying to remove delegate from the event handler", ex);
+			}
+		}
+
+		/// <summary>
+		/// Supplant the listen approach with a direct call.
+		/// </summary>
+		/// <param name="dataGateXmlObject"></param>
+		public void HandleReadEvent(ref DataGate.DGXML dataGateXmlObject, DataGate.DGateRequest dataGateRequest, ref DataGate.DGateResult dgRes)
+		{
+			try
+			{
+				LAI.Debug("....DataGate Read Event triggered.");
+				// Only new submissions are processed. Any other request type passes through
+				// untouched, with dgRes left as the caller set it.
+				if ( dataGateRequest == DataGate.DGateRequest.DGREQ_NEW )
+				{
+					// A fresh processor is built per event, so no state carries over from one
+					// submission to the next.
+					SAPProcessor sapProcessor = new SAPProcessor(ref m_uniformAuthManager, ref _emailConfig);
+					sapProcessor.Process(ref dataGateXmlObject, dataGateRequest, ref dgRes);
+				}
+				LAI.Debug("....DataGate Read Event complete.");
+			}
+			catch (Exception ex)
+			{
+				LAI.Error("An error occurred whilst handling a new read event", ex);
+				throw new UniformAppServices.UniformException("An error occurred whilst handling a new read event", ex);
+			}
+		}
+	}
+
+}
