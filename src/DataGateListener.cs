@@ -84,6 +84,14 @@ namespace GALRENO.Connectors.SubmitAPlanConnector
 		#endregion
 
 
+		public void ListenForSapApplications()
+		{
+			LAI.Debug("....Starting DataGate Listener.");
+			mReadDelegate = new DataGate.__DGate_DataReadEventHandler(HandleReadEvent);
+			mDataGate.DataRead += mReadDelegate;
+			LAI.Debug("....DataGate Listener was started.");
+		}
+
 		public void StopListening()
 		{
 			try

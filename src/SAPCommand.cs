@@ -41,7 +41,7 @@ namespace GALRENO.Connectors.SubmitAPlanConnector
 		{
 			// The section name must match its registration in the app config; an absent section
 			// yields null.
-			m_config = (SubmitAPlanConnectorSettings)ConfigurationSettings.GetConfig("GALRENO.Uniform/SubmitAPlanConnectorSettings");
+			m_config = (SubmitAPlanConnectorSettings)ConfigurationSettings.GetConfig("GALRENO.Uniform/SubmitAPlanConnectorSection");
 		}
 
 		public bool TimeToDie
