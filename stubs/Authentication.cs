@@ -1,5 +1,6 @@
 // Plain stand-in for the back-office system's sign-in service: it refuses a log-on whose alias, user
 // name or password is empty, takes any other, and holds the credentials until logout.
+using GALRENO.UniformAppServices;
 using GALRENO.UniformAppServices.Emissaries.DataAccess;
 
 namespace GALRENO.CentralServices.SC.Authentication
@@ -40,7 +41,7 @@ namespace GALRENO.CentralServices.SC.Authentication
 		public LoginResponse LoginToUniform(string dbAlias, string userName, string password, bool allowObscureDbAliases)
 		{
 			LoginResponse response = new LoginResponse();
-			if (dbAlias == null || dbAlias.Length == 0 || userName == null || userName.Length == 0 || password == null || password.Length == 0)
+			if (StringUtils.StringIsNullOrEmpty(dbAlias) || StringUtils.StringIsNullOrEmpty(userName) || StringUtils.StringIsNullOrEmpty(password))
 			{
 				response.Reason = "The database alias, user name and password must all be given.";
 				return response;
