@@ -24,15 +24,15 @@ namespace GALRENO.Connectors.SubmitAPlanConnector.CommandInvokers
 			// The counter gives each thread a distinct name, e.g. SAP_CMDINVOKER_1, then
 			// SAP_CMDINVOKER_2.
 			m_iInvokerThreadCount++;
-			string command = String.Concat("SAP_CMDINVOKER_", m_iInvokerThreadCount);
+			string threadName = String.Concat("SAP_CMDINVOKER_", m_iInvokerThreadCount);
 			ThreadStart threadStart = new ThreadStart( commandInvoker.Enable );
 			Thread opThread = new Thread( threadStart );
-			opThread.Name = command;
+			opThread.Name = threadName;
 			// A background thread, so a running invoker does not keep the process alive on exit.
 			opThread.IsBackground = true;
 			opThread.Start();
 			
-			ProcessScopedLog.Debug(String.Concat("Invoker thread \"",command,"\" started."));
+			ProcessScopedLog.Debug(String.Concat("Invoker thread \"",threadName,"\" started."));
 			return opThread;
 		}
 
