@@ -49,29 +49,29 @@ namespace GALRENO.Connectors.SubmitAPlanConnector
 		/// <summary>
 		/// Construct DataGate object instance
 		/// </summary>
-		/// <param name="m_config">configuration info</param>
-		/// <param name="m_emailConfig">email config</param>
-		public DataGateListener( DataGateSettingsType m_config, EmailNotificationSettingsType m_emailConfig )
+		/// <param name="config">configuration info</param>
+		/// <param name="emailConfig">email config</param>
+		public DataGateListener( DataGateSettingsType config, EmailNotificationSettingsType emailConfig )
 		{
 			// Any failure while creating or binding DataGate is logged and rethrown as
 			// UniformException, so the SAPCommand constructor fails too.
 			try
 			{
-				_emailConfig = m_emailConfig;
+				_emailConfig = emailConfig;
 				mDataGate = new DataGate.DGateClass();
 
 				LAI.Debug("....Setting BindingInfo.");
-				LAI.Debug("......CompanyName " + m_config.CompanyName);
-				LAI.Debug("......ProductName " + m_config.ProductName);
-				LAI.Debug("......ProgramName " + m_config.ProgramName);
-				LAI.Debug("......ProgramVersionMajor " + m_config.ProgramVersionMajor);
-				LAI.Debug("......ProgramVersionMinor " + m_config.ProgramVersionMinor);
+				LAI.Debug("......CompanyName " + config.CompanyName);
+				LAI.Debug("......ProductName " + config.ProductName);
+				LAI.Debug("......ProgramName " + config.ProgramName);
+				LAI.Debug("......ProgramVersionMajor " + config.ProgramVersionMajor);
+				LAI.Debug("......ProgramVersionMinor " + config.ProgramVersionMinor);
 
-				mDataGate.CompanyName		= m_config.CompanyName;
-				mDataGate.ProductName 		= m_config.ProductName;
-				mDataGate.ProgramName 		= m_config.ProgramName;
-				mDataGate.ProgramVersionMajor = m_config.ProgramVersionMajor;
-				mDataGate.ProgramVersionMinor = m_config.ProgramVersionMinor;
+				mDataGate.CompanyName		= config.CompanyName;
+				mDataGate.ProductName 		= config.ProductName;
+				mDataGate.ProgramName 		= config.ProgramName;
+				mDataGate.ProgramVersionMajor = config.ProgramVersionMajor;
+				mDataGate.ProgramVersionMinor = config.ProgramVersionMinor;
 			
 				LAI.Debug("....BindingInfo set.");
 			}
