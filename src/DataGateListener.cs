@@ -1,7 +1,6 @@
 using System;
 using GALRENO.UniformAppServices.LogService;
 using DataGate;
-using LAI = GALRENO.UniformAppServices.LogService.ProcessScopedLog;
 using GALRENO.CentralServices.SC.Authentication;
 
 namespace GALRENO.Connectors.SubmitAPlanConnector
@@ -60,12 +59,12 @@ namespace GALRENO.Connectors.SubmitAPlanConnector
 				_emailConfig = emailConfig;
 				mDataGate = new DataGate.DGateClass();
 
-				LAI.Debug("....Setting BindingInfo.");
-				LAI.Debug("......CompanyName " + config.CompanyName);
-				LAI.Debug("......ProductName " + config.ProductName);
-				LAI.Debug("......ProgramName " + config.ProgramName);
-				LAI.Debug("......ProgramVersionMajor " + config.ProgramVersionMajor);
-				LAI.Debug("......ProgramVersionMinor " + config.ProgramVersionMinor);
+				ProcessScopedLog.Debug("....Setting BindingInfo.");
+				ProcessScopedLog.Debug("......CompanyName " + config.CompanyName);
+				ProcessScopedLog.Debug("......ProductName " + config.ProductName);
+				ProcessScopedLog.Debug("......ProgramName " + config.ProgramName);
+				ProcessScopedLog.Debug("......ProgramVersionMajor " + config.ProgramVersionMajor);
+				ProcessScopedLog.Debug("......ProgramVersionMinor " + config.ProgramVersionMinor);
 
 				mDataGate.CompanyName		= config.CompanyName;
 				mDataGate.ProductName 		= config.ProductName;
@@ -73,11 +72,11 @@ namespace GALRENO.Connectors.SubmitAPlanConnector
 				mDataGate.ProgramVersionMajor = config.ProgramVersionMajor;
 				mDataGate.ProgramVersionMinor = config.ProgramVersionMinor;
 			
-				LAI.Debug("....BindingInfo set.");
+				ProcessScopedLog.Debug("....BindingInfo set.");
 			}
 			catch (Exception ex)
 			{
-				LAI.Error("An error occurred initializing DataGate with BindingInfo", ex);
+				ProcessScopedLog.Error("An error occurred initializing DataGate with BindingInfo", ex);
 				throw new UniformAppServices.UniformException("An error occurred initializing DataGate with BindingInfo", ex);
 			}
 		}
@@ -86,20 +85,20 @@ namespace GALRENO.Connectors.SubmitAPlanConnector
 
 		public void ListenForSapApplications()
 		{
-			LAI.Debug("....Starting DataGate Listener.");
+			ProcessScopedLog.Debug("....Starting DataGate Listener.");
 			mReadDelegate = new DataGate.__DGate_DataReadEventHandler(HandleReadEvent);
 			mDataGate.DataRead += mReadDelegate;
-			LAI.Debug("....DataGate Listener was started.");
+			ProcessScopedLog.Debug("....DataGate Listener was started.");
 		}
 
 		public void StopListening()
 		{
 			try
 			{
-				LAI.Debug("....Stopping DataGate Listener.");
+				ProcessScopedLog.Debug("....Stopping DataGate Listener.");
 				// Detaching the read handler stops further DataGate events reaching this listener.
 				mDataGate.DataRead -= mReadDelegate;
-				LAI.Debug("....DataGate Listener was stopped.");
+				ProcessScopedLog.Debug("....DataGate Listener was stopped.");
 			}
 			catch (Exception ex)
 			{
@@ -115,7 +114,7 @@ namespace GALRENO.Connectors.SubmitAPlanConnector
 		{
 			try
 			{
-				LAI.Debug("....DataGate Read Event triggered.");
+				ProcessScopedLog.Debug("....DataGate Read Event triggered.");
 				// Only new submissions are processed. Any other request type passes through
 				// untouched, with dgRes left as the caller set it.
 				if ( dataGateRequest == DataGate.DGateRequest.DGREQ_NEW )
@@ -125,11 +124,11 @@ namespace GALRENO.Connectors.SubmitAPlanConnector
 					SAPProcessor sapProcessor = new SAPProcessor(ref m_uniformAuthManager, ref _emailConfig);
 					sapProcessor.Process(ref dataGateXmlObject, dataGateRequest, ref dgRes);
 				}
-				LAI.Debug("....DataGate Read Event complete.");
+				ProcessScopedLog.Debug("....DataGate Read Event complete.");
 			}
 			catch (Exception ex)
 			{
-				LAI.Error("An error occurred whilst handling a new read event", ex);
+				ProcessScopedLog.Error("An error occurred whilst handling a new read event", ex);
 				throw new UniformAppServices.UniformException("An error occurred whilst handling a new read event", ex);
 			}
 		}

@@ -1,6 +1,5 @@
 using System;
 using DataGate;
-using LAI = GALRENO.UniformAppServices.LogService.ProcessScopedLog;
 using GALRENO.UniformAppServices;
 using GALRENO.UniformAppServices.LogService;
 using GALRENO.CentralServices.SC.Authentication;
@@ -93,7 +92,7 @@ namespace GALRENO.Connectors.SubmitAPlanConnector
 			{
 				// Every failure is logged and e-mailed but not rethrown, so DataGate sees dgRes
 				// unchanged.
-				LAI.Error(ex.Message);
+				ProcessScopedLog.Error(ex.Message);
 				m_emailHelper.SendErrorNotification(ex);
 			}
 		}
