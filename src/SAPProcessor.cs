@@ -60,8 +60,7 @@ namespace GALRENO.Connectors.SubmitAPlanConnector
 						//check whether there is already inserted SAP app for sub-id in order to prevent reinsertion (change of url)
 						if (dm.GetSAPApplicationBySubID(sapApp.SubID) == null)
 						{
-							string insertedApp_ApplNum;
-							insertedApp_ApplNum = dm.CreateSAPApplication(sapApp);
+							string insertedApp_ApplNum = dm.CreateSAPApplication(sapApp);
 							if (insertedApp_ApplNum != String.Empty)
 							{
 								dataGateXmlObject.set_Values(dataGateXmlObject.ElementID("APPNO"), insertedApp_ApplNum);

@@ -86,12 +86,10 @@ namespace GALRENO.Connectors.SubmitAPlanConnector
 		public object Create(object parent, object configContext,
 			XmlNode section)
 		{
-			Type t = typeof(SubmitAPlanConnectorSettings);
-			XmlSerializer xs = new XmlSerializer(t);
+			XmlSerializer xs = new XmlSerializer(typeof(SubmitAPlanConnectorSettings));
 			// Elements missing from the section leave their fields null. UniformCredentials and
 			// DataGateSettings are read without null checks, so both must be present.
-			SubmitAPlanConnectorSettings config = (SubmitAPlanConnectorSettings)xs.Deserialize(new XmlNodeReader(section));
-			return config;
+			return xs.Deserialize(new XmlNodeReader(section));
 		}
 	}
 	#endregion
