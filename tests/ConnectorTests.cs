@@ -55,7 +55,7 @@ namespace GALRENO.Connectors.SubmitAPlanConnector.Tests
 		private DGateResult handle(ref DGXML xml, DGateRequest request)
 		{
 			UniformAuthenticationManager authManager = new UniformAuthenticationManager();
-			authManager.LoginToUniform("UNIFORM", "SAPCONNECTOR", "connector", true);
+			authManager.LoginToUniform(m_settings.UniformCredentials.UniformDbAliasID, m_settings.UniformCredentials.UniformUserName, m_settings.UniformCredentials.UniformUserPassword, true);
 			DataGateListener listener = new DataGateListener(m_settings.DataGateSettings, m_settings.EmailNotificationSettings);
 			listener.AuthenticationManager = authManager;
 			DGateResult result = DGateResult.DGRES_UNCHANGED;
